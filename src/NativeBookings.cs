@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using HarmonyLib;
+using SuperFantasyKingdom;
+
+namespace VisitorCalendar;
+
+/// <summary>
+/// Patches GetDay on every guest type listed in Guests and records what it finally returns, so
+/// forecasts follow other mods' date changes.
+/// </summary>
+[HarmonyPatch]
+internal static class NativeBookings
+{
+    internal static bool SharedArrivalOverride;
+    internal static bool CaravanUnlockPatched;
+
+    static readonly Dictionary<Type, Actors> Guests=new()
+    {{typeof(GuestHermit),Actors.HERMIT},{typeof(GuestMerchant),Actors.MERCHANT},
+     {typeof(GuestMonsterHunter),Actors.HUNTER},{typeof(GuestWitchDoctor),Actors.WITCHDOCTOR},
+     {typeof(GuestGnomes),Actors.GNOMES},{typeof(GuestBuilder),Actors.BUILDER},
+     {typeof(GuestDemolisher),Actors.DEMOLISHER},{typeof(GuestCaravan),Actors.CARAVAN},
+     {typeof(GuestWizard),Actors.WIZARD},{typeof(GuestResearcher),Actors.RESEARCHER}};
+    static readonly Dictionary<Actors,int> effectiveDays=new();
+    static readonly HashSet<Actors> patchedDates=new();
+    internal static readonly HashSet<Actors> ArrivalOnly=new();
+
+    static IEnumerable<MethodBase> TargetMethods()=>Guests.Keys.Select(t=>AccessTools.DeclaredMethod(t,"GetDay"));
+
+    /// <summary>
+    /// Last priority so the recorded day is the result after every other mod's patches on GetDay
+    /// have run.
+    /// </summary>
+    [HarmonyPriority(Priority.Last)]
+    static void Postfix(Guest __instance,int __result)
+    {
+        if(Guests.TryGetValue(__instance.GetType(),out var actor))effectiveDays[actor]=__result;
+    }
+
+    internal static void BeginLoad()
+    {
+        // Cleared on each load so days and patch checks from an earlier save never carry over.
+        effectiveDays.Clear();patchedDates.Clear();ArrivalOnly.Clear();
+        // When another mod alters shared arrival logic, forecasts cannot be trusted and only
+        // observed arrivals are shown.
+        SharedArrivalOverride=Changed(typeof(Guest),"OnLoad")||Changed(typeof(WorldManager),"IsTodayGuest");
+        CaravanUnlockPatched=Changed(typeof(WorldManager),"HasUnlockedCaravans");
+        foreach(var g in Guests)
+        {
+            if(Changed(g.Key,"GetDay"))patchedDates.Add(g.Value);
+            if(Changed(g.Key,"CheckDay",g.Value)||Changed(g.Key,"OnLoad",g.Value))ArrivalOnly.Add(g.Value);
+        }
+    }
+
+    /// <summary>
+    /// True when the declared method carries a patch from any owner other than this plugin or the
+    /// exempt owners. The exemptions depend on the actor and on the Guest.OnLoad case.
+    /// </summary>
+    static bool Changed(Type type,string name,Actors actor=Actors.NONE)
+    {
+        var method=type.GetMethod(name,BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.DeclaredOnly);
+        var info=method==null?null:Harmony.GetPatchInfo(method);
+        if(info==null)return false;
+        return info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers).Concat(info.ILManipulators).Any(Patch=>
+            Patch.owner!="sfk.visitorcalendar"&&
+            (actor!=Actors.HERMIT||Patch.owner!="calsatro.superfantasykingdom.weeklyhermit")&&
+            (actor!=Actors.CARAVAN||(Patch.owner!="sfk.dailycaravan"&&Patch.owner!="calsatro.sfk.kingdomcharters"))&&
+            !(type==typeof(Guest)&&name=="OnLoad"&&Patch.owner=="calsatro.sfk.caravancommissions"&&Patch.PatchMethod.DeclaringType?.FullName=="CaravanCommissions.Plugin+Arrival"&&
+              Patch.PatchMethod.Name=="Prefix"));
+    }
+
+    /// <summary>
+    /// An observed GetDay result wins. If GetDay is patched elsewhere but has not run yet, 0 is
+    /// returned, which no calendar day matches. Otherwise the authored day is used.
+    /// </summary>
+    internal static int FixedDay(Actors actor,int authored)=>effectiveDays.TryGetValue(actor,out var day)?day:patchedDates.Contains(actor)?0:authored;
+}
