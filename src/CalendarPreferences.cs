@@ -70,9 +70,9 @@ internal sealed class CalendarPreferences
     /// </summary>
     bool ShowsVisitor(Actors actor) => actor switch
     {
-        Actors.Hermit => ShowHermit,
-        Actors.Merchant => ShowMerchant,
-        Actors.Caravan => ShowCaravan,
+        Actors.ActorHermit => ShowHermit,
+        Actors.ActorMerchant => ShowMerchant,
+        Actors.ActorCaravan => ShowCaravan,
         _ => ShowOtherVisitors
     };
 }

@@ -59,7 +59,7 @@ internal static class CalendarUi
         rim.offsetMax = -rim.offsetMin;
     }
 
-    internal static RectTransform Border(RectTransform parent, string name, float inset, float width, Color color)
+    internal static RectTransform Border(RectTransform parent, string name, float inset = 0f, float width = 1f, Color color = default)
     {
         var border = Rect(parent, name, Vector2.zero, Vector2.zero);
         border.anchorMin = Vector2.zero;
@@ -84,7 +84,7 @@ internal static class CalendarUi
         }
     }
 
-    internal static Image AppointmentArt(RectTransform rect, Sprite sprite, bool deliveryDeadline)
+    internal static Image AppointmentArt(RectTransform rect, Sprite sprite, bool deliveryDeadline = false)
     {
         var art = Image(rect, Color.white);
         art.sprite = sprite;
@@ -118,7 +118,7 @@ internal static class CalendarUi
         return status.Contains("Claimed") ? Mint : Color.white;
     }
 
-    internal static RectTransform Rect(Transform parent, string name, Vector2 size, Vector2 position)
+    internal static RectTransform Rect(Transform parent, string name, Vector2 size, Vector2 position = default)
     {
         var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
         rect.SetParent(parent, false);

@@ -179,7 +179,7 @@ namespace VisitorCalendar
             if (cellNotices.Count > 0 || visitors.Count > 0)
             {
                 pointer.Actionable = true;
-                dateArt.Add(CalendarUi.ControlRim(cell, "Appointment edge", Color.black, DateEdgeInset));
+                dateArt.Add(CalendarUi.ControlRim((RectTransform)cell, "Appointment edge", Color.black, DateEdgeInset));
                 // Empty cells are decorative, but clicking a commission reveals
                 // its detailed state as directly as clicking a visit.
                 UnityEngine.Events.UnityAction action = () => Inspect(day);

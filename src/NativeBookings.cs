@@ -18,11 +18,11 @@ internal static class NativeBookings
     internal static bool CaravanUnlockPatched;
 
     static readonly Dictionary<Type, Actors> Guests=new()
-    {{typeof(GuestHermit),Actors.HERMIT},{typeof(GuestMerchant),Actors.MERCHANT},
-     {typeof(GuestMonsterHunter),Actors.HUNTER},{typeof(GuestWitchDoctor),Actors.WITCHDOCTOR},
-     {typeof(GuestGnomes),Actors.GNOMES},{typeof(GuestBuilder),Actors.BUILDER},
-     {typeof(GuestDemolisher),Actors.DEMOLISHER},{typeof(GuestCaravan),Actors.CARAVAN},
-     {typeof(GuestWizard),Actors.WIZARD},{typeof(GuestResearcher),Actors.RESEARCHER}};
+    {{typeof(GuestHermit),Actors.ActorHermit},{typeof(GuestMerchant),Actors.ActorMerchant},
+     {typeof(GuestMonsterHunter),Actors.ActorMonsterHunter},{typeof(GuestWitchDoctor),Actors.ActorWitch},
+     {typeof(GuestGnomes),Actors.ActorGnomes},{typeof(GuestBuilder),Actors.ActorIronArmy},
+     {typeof(GuestDemolisher),Actors.ActorDemolisher},{typeof(GuestCaravan),Actors.ActorCaravan},
+     {typeof(GuestWizard),Actors.ActorWizard},{typeof(GuestResearcher),Actors.ActorResearcher}};
     static readonly Dictionary<Actors,int> effectiveDays=new();
     static readonly HashSet<Actors> patchedDates=new();
     internal static readonly HashSet<Actors> ArrivalOnly=new();
@@ -58,15 +58,15 @@ internal static class NativeBookings
     /// True when the declared method carries a patch from any owner other than this plugin or the
     /// exempt owners. The exemptions depend on the actor and on the Guest.OnLoad case.
     /// </summary>
-    static bool Changed(Type type,string name,Actors actor=Actors.NONE)
+    static bool Changed(Type type,string name,Actors actor=Actors.None)
     {
         var method=type.GetMethod(name,BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.DeclaredOnly);
         var info=method==null?null:Harmony.GetPatchInfo(method);
         if(info==null)return false;
-        return info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers).Concat(info.ILManipulators).Any(Patch=>
+        return info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers).Any(Patch=>
             Patch.owner!="sfk.visitorcalendar"&&
-            (actor!=Actors.HERMIT||Patch.owner!="calsatro.superfantasykingdom.weeklyhermit")&&
-            (actor!=Actors.CARAVAN||(Patch.owner!="sfk.dailycaravan"&&Patch.owner!="calsatro.sfk.kingdomcharters"))&&
+            (actor!=Actors.ActorHermit||Patch.owner!="calsatro.superfantasykingdom.weeklyhermit")&&
+            (actor!=Actors.ActorCaravan||(Patch.owner!="sfk.dailycaravan"&&Patch.owner!="calsatro.sfk.kingdomcharters"))&&
             !(type==typeof(Guest)&&name=="OnLoad"&&Patch.owner=="calsatro.sfk.caravancommissions"&&Patch.PatchMethod.DeclaringType?.FullName=="CaravanCommissions.Plugin+Arrival"&&
               Patch.PatchMethod.Name=="Prefix"));
     }

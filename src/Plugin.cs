@@ -70,14 +70,14 @@ public sealed class Plugin : BaseUnityPlugin
         // If PatchAll throws partway through, the patches already applied are removed before
         // rethrowing.
         try { patches.PatchAll(typeof(Plugin).Assembly); }
-        catch { patches.UnpatchSelf(); throw; }
+        catch { patches.UnpatchAll(patches.Id); throw; }
         WorldManager.OnGuestArriving += VisitState.Arrival;
         Logger.LogInfo("Visitor Calendar ready.");
     }
     private void OnDestroy()
     {
         WorldManager.OnGuestArriving -= VisitState.Arrival;
-        patches?.UnpatchSelf();
+        patches?.UnpatchAll(patches.Id);
         // Shows the minimized-overlay button again if the plugin is destroyed while the calendar
         // is hiding it.
         RestoreMinimizedControls();

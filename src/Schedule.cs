@@ -57,14 +57,14 @@ internal sealed class Schedule
         // gives days 7, 12, 17 and so on.
         int hermitFirst = HermitFirstReturn > 2 ? HermitFirstReturn : 2 + HermitInterval;
         if (!Challenge && HermitInterval > 0 && day >= hermitFirst && (day - hermitFirst) % HermitInterval == 0
-            && (day != Today || HermitOfferPossible)) Add(Actors.GuestHermit);
+            && (day != Today || HermitOfferPossible)) Add(Actors.ActorHermit);
 
         // Start 3 with interval 4 gives days 3, 7, 11 and so on. Under vanilla unlock these need
         // CaravansUnlocked or a day past 14; otherwise only today counts, and only once caravans
         // are unlocked.
         if (!Challenge && CaravanStart > 0 && CaravanInterval > 0 && day >= CaravanStart && (day - CaravanStart) % CaravanInterval == 0
             && (VanillaCaravanUnlock ? CaravansUnlocked || day > 14 : day == Today && CaravansUnlocked))
-            Add(Actors.Merchant, false, AllowBeforeGiantGate);
+            Add(Actors.ActorCaravan, false, AllowBeforeGiantGate);
 
         if (day == Today) foreach (Actors actor in Arrived) Add(actor, true);
         return result;
@@ -76,7 +76,7 @@ internal sealed class Schedule
             // on the consumed day, or on a day a pending charter could still move.
             if (!observed &&
                 (SharedArrivalOverride || ArrivalOnly.Contains(actor)
-                || actor == Actors.Merchant
+                || actor == Actors.ActorCaravan
                     && ((!CaravanGateOpened && !beforeGate)
                         || day == ConsumedCaravanDay || CanStillMove(day)))) return;
             // Only known actors are listed unless beforeGate is set, and duplicates are dropped.
@@ -109,14 +109,14 @@ internal sealed class Schedule
         {
             // Only days after Today and up to LastDay count, and the earliest one is kept.
             if (day <= Today || day > LastDay || next != null && day >= next!.Value) return;
-            if (ForDay(day).Contains(Actors.Merchant)) next = day;
+            if (ForDay(day).Contains(Actors.ActorCaravan)) next = day;
         }
-        if (FixedDays.TryGetValue(Actors.Merchant, out int fixedDay)) Consider(fixedDay);
+        if (FixedDays.TryGetValue(Actors.ActorCaravan, out int fixedDay)) Consider(fixedDay);
         for (int index = 0; index < Invitations.Length; index++)
-            if (Invitations[index] == (int)Actors.Merchant) Consider((index + 1) * 7);
+            if (Invitations[index] == (int)Actors.ActorCaravan) Consider((index + 1) * 7);
         foreach (KeyValuePair<int, Dictionary<Actors, bool>> day in History.Days)
-            if (day.Key > Today && day.Value.ContainsKey(Actors.Merchant)) Consider(day.Key);
-        if (Challenge || CaravanStart <= 0 || CaravanInterval <= 0 || !VanillaCaravanUnlock || SharedArrivalOverride || ArrivalOnly.Contains(Actors.Merchant)) return next;
+            if (day.Key > Today && day.Value.ContainsKey(Actors.ActorCaravan)) Consider(day.Key);
+        if (Challenge || CaravanStart <= 0 || CaravanInterval <= 0 || !VanillaCaravanUnlock || SharedArrivalOverride || ArrivalOnly.Contains(Actors.ActorCaravan)) return next;
         // Long math avoids overflow. For Today 9, start 3, interval 4 and unlocked, the start is
         // 10 and rounds up to 11; when locked, 15 is already on the cycle.
         long phase = Math.Max(Math.Max(Today + 1L, CaravanStart), CaravansUnlocked ? 1 : 15);
@@ -131,14 +131,14 @@ internal sealed class Schedule
         // This is true only for the earliest pending merchant date, and only when a charter is
         // pending and the day is after tomorrow.
         if (!PendingMerchantCharter || day <= (long)Today + 1L) return false;
-        FixedDays.TryGetValue(Actors.Merchant, out int fixedDay);
+        FixedDays.TryGetValue(Actors.ActorCaravan, out int fixedDay);
         // With no fixed day, TryGetValue gives 0, which is below Today and becomes int.MaxValue,
         // so it never matches.
         if (fixedDay < Today) fixedDay = int.MaxValue;
         for (int index = 0; index < Invitations.Length; index++)
         {
             int invitedDay = (index + 1) * 7;
-            if (invitedDay >= Today && Invitations[index] == (int)Actors.Merchant)
+            if (invitedDay >= Today && Invitations[index] == (int)Actors.ActorCaravan)
                 fixedDay = Math.Min(fixedDay, invitedDay);
         }
         return day == fixedDay;

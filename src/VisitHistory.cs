@@ -25,7 +25,7 @@ internal sealed class VisitHistory
     {
         // Only claimed or declined caravans are recorded.
         if (decision == CaravanDecision.Claimed || decision == CaravanDecision.Declined)
-            Record(day, Actors.Merchant, decision == CaravanDecision.Claimed);
+            Record(day, Actors.ActorCaravan, decision == CaravanDecision.Claimed);
     }
     internal IEnumerable<string> Lines()
     {

@@ -5,9 +5,9 @@ namespace VisitorCalendar
 {
     internal static class Visitors
     {
-        internal const string Weekly = "gkj.superfantasykingdom.weeklyhermit";
+        internal const string Weekly = "calsatro.superfantasykingdom.weeklyhermit";
         internal const string Daily = "sfk.dailycaravan";
-        internal const string Charters = "gkj.sfk.kingdomcharters";
+        internal const string Charters = "calsatro.sfk.kingdomcharters";
 
         static readonly System.Reflection.FieldInfo DialogueId = typeof(SuperFantasyKingdom.DialogueCollection).GetField("actor", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         internal static SuperFantasyKingdom.Actors Identity(SuperFantasyKingdom.Guest guest)
