@@ -26,6 +26,7 @@ internal sealed class DayBadge
 
     internal static void Attach(Transform day)
     {
+        if (Plugin.Preferences.Badge == BadgeDensity.Hidden) return;
         var badge = CalendarUi.Rect(day, "Visitor Calendar", new Vector2(122f, 25f), Vector2.zero);
         badge.pivot = new Vector2(1f, 1f);
         // The top-right pivot sits on the parent's bottom-right corner, so the badge hangs below
@@ -100,9 +101,12 @@ internal sealed class DayBadge
         refresh = Time.unscaledTime + .75f;
         this.shortcutVisible = shortcutVisible;
         var schedule = Visitors.Read();
-        var visits = schedule.ForDay(schedule.Today);
+        var visits = Plugin.Preferences.VisibleVisitors(schedule, schedule.Today);
         var prompt = shortcutVisible ? CalendarUi.WithBinding(CalendarShortcut.OpenAction, "Calendar")
             : "Calendar";
+        // Compact shows the count in place of the rows, and ButtonOnly only the launcher.
+        if (Plugin.Preferences.Badge == BadgeDensity.Compact) prompt += "  ·  " + visits.Count;
+        if (Plugin.Preferences.Badge != BadgeDensity.Full) visits.Clear();
         var key = prompt;
         foreach (var visit in visits)
         {

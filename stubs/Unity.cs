@@ -55,7 +55,7 @@ namespace UnityEngine
         bool isEnabled = true;
         public bool enabled { get => isEnabled; set { if (isEnabled == value) return; isEnabled = value; if (value && gameObject.activeInHierarchy) Send("OnEnable"); } }
         public bool isActiveAndEnabled => enabled && gameObject && gameObject.activeInHierarchy;
-        internal bool started;
+        internal bool started, awoken;
         internal void Send(string message)
         {
             for (var type = GetType(); type != null && type != typeof(Behaviour); type = type.BaseType)
@@ -94,7 +94,11 @@ namespace UnityEngine
         }
         void Enable()
         {
-            foreach (var behaviour in components.OfType<Behaviour>().ToList()) if (behaviour.enabled) behaviour.Send("OnEnable");
+            foreach (var behaviour in components.OfType<Behaviour>().ToList())
+            {
+                if (!behaviour.awoken) { behaviour.awoken = true; behaviour.Send("Awake"); }
+                if (behaviour.enabled) behaviour.Send("OnEnable");
+            }
             foreach (Transform child in transform) if (child.gameObject.activeSelf) child.gameObject.Enable();
         }
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -104,7 +108,7 @@ namespace UnityEngine
             component.gameObject = this;
             component.name = name;
             components.Add(component);
-            if (component is Behaviour behaviour && activeInHierarchy) { behaviour.Send("Awake"); if (component) behaviour.Send("OnEnable"); }
+            if (component is Behaviour behaviour && activeInHierarchy) { behaviour.awoken = true; behaviour.Send("Awake"); if (component) behaviour.Send("OnEnable"); }
             return component;
         }
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
@@ -120,7 +124,7 @@ namespace UnityEngine
         /// <summary>Runs one engine frame over every live, active behaviour.</summary>
         public static void Frame()
         {
-            Time.frameCount++; Time.unscaledTime += 0.25f;
+            Time.frameCount++; Time.unscaledTime += 1f;
             foreach (var message in new[] { "Start", "Update", "LateUpdate" })
                 foreach (var behaviour in all.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Behaviour>().ToList()))
                 {

@@ -138,8 +138,8 @@ namespace UnityEngine.InputSystem
         public bool enabled = true;
         public readonly List<InputBinding> bindings = new();
         public readonly List<InputControl> controls = new();
-        /// <summary>Marks the action performed on the current frame, as a key press would.</summary>
-        public void Perform() => performedFrame = Time.frameCount;
+        /// <summary>Marks the action performed on the next frame, as a key press would.</summary>
+        public void Perform() => performedFrame = Time.frameCount + 1;
         public bool WasPerformedThisFrame() => performedFrame == Time.frameCount;
         public int GetBindingIndex(string group = null, string path = null) =>
             bindings.FindIndex(b => group == null || string.IsNullOrEmpty(b.groups) || b.groups.Split(';').Contains(group));
