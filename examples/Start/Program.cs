@@ -78,6 +78,10 @@ calendar.transform.Find("Panel/Appointment/Next").GetComponent<Button>().onClick
 Console.WriteLine("Next: " + string.Join(" | ", new[] { "Day", "Name", "Status" }.Select(n => calendar.transform.Find("Panel/Appointment/" + n).GetComponent<TextMeshProUGUI>().text)));
 overlays.Cancel(true);
 Console.WriteLine("Back to month: grid shown " + calendar.transform.Find("Panel/Days").gameObject.activeSelf + ", calendar open " + overlays.IsCalendarOpen());
+VisitorCalendar.CalendarPageApi.SetPage(calendar, 8, null);
+var firstCell = calendar.transform.Find("Panel/Days").GetChild(0).Find("Visitor portraits");
+Console.WriteLine("Page from day 8, first cell: " + (firstCell == null ? "no visitors" : string.Join(", ", firstCell.Cast<Transform>().Select(t => t.gameObject.name))));
+VisitorCalendar.CalendarPageApi.SetPage(calendar, 1, null);
 GameObject.Frame();
 GamepadManager.Instance.GetPlayerInput().actions.FindAction("Overlay/Calendar").Perform();
 GameObject.Frame();
