@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-Paths.ConfigPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "VisitorCalendarStart");
+Paths.ConfigPath = args.FirstOrDefault(a => a != "without-daily-caravan") ?? Path.Combine(Path.GetTempPath(), "VisitorCalendarStart");
 Directory.CreateDirectory(Paths.ConfigPath);
 EventSystem.current = new GameObject("EventSystem").AddComponent<EventSystem>();
 var world = WorldManager.Instance;
@@ -28,8 +28,10 @@ RaceDataManager.Instance.Flags.UnionWith(new[] { RaceEvent.RaceEventHermitDiscov
 world.CaravansUnlocked = true;
 GameDataManager.Instance.m_GameData = new GameData { runID = "run-1", lastPlayed = "2026-12-24", day = 0 };
 
-var loader = Chainloader.Start(typeof(WeeklyHermit.Plugin), typeof(DailyCaravan.Plugin), typeof(KingdomCharters.Plugin),
-    typeof(WeeklyContracts.Plugin), typeof(CaravanCommissions.Plugin), typeof(VisitorCalendar.Plugin));
+// "without-daily-caravan" leaves that partner out, so the charter books the caravan's first visit.
+bool dailyCaravan = !args.Contains("without-daily-caravan");
+var loader = Chainloader.Start(new[] { typeof(WeeklyHermit.Plugin), typeof(DailyCaravan.Plugin), typeof(KingdomCharters.Plugin),
+    typeof(WeeklyContracts.Plugin), typeof(CaravanCommissions.Plugin), typeof(VisitorCalendar.Plugin) }.Where(t => dailyCaravan || t != typeof(DailyCaravan.Plugin)).ToArray());
 T Partner<T>() => loader.GetComponent<T>();
 GameDataManager.Instance.Load();
 var clock = new GameObject("Clock", typeof(RectTransform), typeof(Button), typeof(UIClockButtonDay));
@@ -40,14 +42,14 @@ static string[] BadgeTexts(GameObject clock) => clock.transform.Find("Visitor Ca
     ? badge.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<TextMeshProUGUI>()?.text).Where(t => t != null).Select(t => t.Replace("\n", " ")).ToArray()
     : new[] { "(no badge)" };
 
-Partner<KingdomCharters.Plugin>().Charter("run-1", KingdomCharters.Choice.Merchant, 11);
+Partner<KingdomCharters.Plugin>().Charter("run-1", KingdomCharters.Choice.Merchant, 16);
 Partner<WeeklyContracts.Plugin>().Accept("Baron Ost", 12, "Planks", 8);
 Partner<CaravanCommissions.Plugin>().Prepay(9);
 for (int day = 1; day <= 6; day++)
 {
     world.StartDay(day);
-    if (day >= 3) Partner<DailyCaravan.Plugin>().Arrive(1);
-    if (day == 4) Partner<DailyCaravan.Plugin>().Claim("Iron");
+    if (dailyCaravan && day >= 3) Partner<DailyCaravan.Plugin>().Arrive(1);
+    if (dailyCaravan && day == 4) Partner<DailyCaravan.Plugin>().Claim("Iron");
     if (day == 5)
     {
         var overlay = new GameObject("Merchant").AddComponent<UIOverlayMerchant>();
@@ -64,7 +66,7 @@ var overlays = OverlayManager.Instance;
 var calendar = overlays.OpenCalendar().GetComponent<UICalendar>();
 GameObject.Frame();
 Console.WriteLine("Calendar opened; selected: " + EventSystem.current.currentSelectedGameObject?.name);
-for (int day = 1; day <= 14; day++)
+for (int day = 1; day <= 16; day++)
 {
     calendar.OnEnterDay(day);
     Console.WriteLine("Hover: " + TooltipManager.Instance.Text.Replace("\n", " | "));
