@@ -90,11 +90,11 @@ sealed class Schedule
         // day of 20, day 14 is the one held back.
         if(!PendingMerchantCharter||day<=Today+1)return false;
         FixedDays.TryGetValue(Actors.CARAVAN,out int fixedDay);
-        if(fixedDay<Today) fixedDay=int.MaxValue;
+        if(fixedDay<=Today+1) fixedDay=int.MaxValue;
         for(int i=0;i<Invitations.Length;i++)
         {
             int invited=(i+1)*7;
-            if(invited>=Today&&Invitations[i]==(int)Actors.CARAVAN)
+            if(invited>Today+1&&Invitations[i]==(int)Actors.CARAVAN)
                 fixedDay=Math.Min(fixedDay,invited);
         }
         return day==fixedDay;

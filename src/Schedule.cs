@@ -128,17 +128,17 @@ internal sealed class Schedule
 
     private bool CanStillMove(int day)
     {
-        // This is true only for the earliest pending merchant date, and only when a charter is
-        // pending and the day is after tomorrow.
+        // This is true only for the earliest pending merchant date after tomorrow, and only when a
+        // charter is pending.
         if (!PendingMerchantCharter || day <= (long)Today + 1L) return false;
         FixedDays.TryGetValue(Actors.ActorCaravan, out int fixedDay);
         // With no fixed day, TryGetValue gives 0, which is below Today and becomes int.MaxValue,
         // so it never matches.
-        if (fixedDay < Today) fixedDay = int.MaxValue;
+        if (fixedDay <= Today + 1) fixedDay = int.MaxValue;
         for (int index = 0; index < Invitations.Length; index++)
         {
             int invitedDay = (index + 1) * 7;
-            if (invitedDay >= Today && Invitations[index] == (int)Actors.ActorCaravan)
+            if (invitedDay > Today + 1 && Invitations[index] == (int)Actors.ActorCaravan)
                 fixedDay = Math.Min(fixedDay, invitedDay);
         }
         return day == fixedDay;
