@@ -249,7 +249,7 @@ namespace VisitorCalendar
             // FindAction with throwIfNotFound set to false yields null when the action is missing.
             // The ?. chain then leaves the overlay open.
             InputAction calendar = GamepadManager.Instance.GetPlayerInput()?.actions
-                .FindAction("Overlay/Calendar", false);
+                .FindAction(CalendarShortcut.KeyboardBackAction, false);
             if (calendar?.WasPerformedThisFrame() == true)
             {
                 // Switches to navigation mode before cancelling, so the outline follows the
@@ -486,8 +486,8 @@ namespace VisitorCalendar
         void UpdatePaging(GamepadManager pad)
         {
             if (details == null || !details.gameObject.activeSelf || !previous.gameObject.activeSelf) return;
-            InputAction left = CalendarUi.PagingHint("Overlay/Left", pad, previousGlyph, previousKey);
-            InputAction right = CalendarUi.PagingHint("Overlay/Right", pad, nextGlyph, nextKey);
+            InputAction left = CalendarUi.PagingHint(CalendarShortcut.PreviousAction, pad, previousGlyph, previousKey);
+            InputAction right = CalendarUi.PagingHint(CalendarShortcut.NextAction, pad, nextGlyph, nextKey);
             if (!OverlayManager.Instance.IsCalendarOpen() || PauseMenuManger.Instance?.InMenu() == true) return;
             bool leftPressed = left?.WasPerformedThisFrame() == true;
             bool rightPressed = right?.WasPerformedThisFrame() == true;

@@ -63,12 +63,12 @@ internal static class NativeBookings
         var method=type.GetMethod(name,BindingFlags.Public|BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.DeclaredOnly);
         var info=method==null?null:Harmony.GetPatchInfo(method);
         if(info==null)return false;
-        return info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers).Any(Patch=>
-            Patch.owner!="sfk.visitorcalendar"&&
-            (actor!=Actors.ActorHermit||Patch.owner!="calsatro.superfantasykingdom.weeklyhermit")&&
-            (actor!=Actors.ActorCaravan||(Patch.owner!="sfk.dailycaravan"&&Patch.owner!="calsatro.sfk.kingdomcharters"))&&
-            !(type==typeof(Guest)&&name=="OnLoad"&&Patch.owner=="calsatro.sfk.caravancommissions"&&Patch.PatchMethod.DeclaringType?.FullName=="CaravanCommissions.Plugin+Arrival"&&
-              Patch.PatchMethod.Name=="Prefix"));
+        return info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers).Any(patch=>
+            patch.owner!=Plugin.Id&&
+            (actor!=Actors.ActorHermit||patch.owner!=Visitors.Weekly)&&
+            (actor!=Actors.ActorCaravan||(patch.owner!=Visitors.Daily&&patch.owner!=Visitors.Charters))&&
+            !(type==typeof(Guest)&&name=="OnLoad"&&patch.owner==PartnerCalendar.Commissions&&patch.PatchMethod.DeclaringType?.FullName=="CaravanCommissions.Plugin+Arrival"&&
+              patch.PatchMethod.Name=="Prefix"));
     }
 
     /// <summary>

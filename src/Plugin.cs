@@ -26,9 +26,9 @@ using UnityEngine.UI;
 namespace VisitorCalendar;
 
 [BepInPlugin(Id, "Visitor Calendar", "0.1.8")]
-[BepInDependency("calsatro.superfantasykingdom.weeklyhermit", BepInDependency.DependencyFlags.SoftDependency)]
-[BepInDependency("sfk.dailycaravan", BepInDependency.DependencyFlags.SoftDependency)]
-[BepInDependency("calsatro.sfk.kingdomcharters", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(Visitors.Weekly, BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(Visitors.Daily, BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(Visitors.Charters, BepInDependency.DependencyFlags.SoftDependency)]
 public sealed class Plugin : BaseUnityPlugin
 {
     internal const string Id = "sfk.visitorcalendar";
