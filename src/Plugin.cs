@@ -90,7 +90,7 @@ public sealed class Plugin : BaseUnityPlugin
         GamepadManager.Instance.SetGameObjectToSelect(target!);
         EventSystem? events = EventSystem.current;
         // The EventSystem is only updated when its selection differs from the target.
-        if (events != null && events!.currentSelectedGameObject != target) events!.SetSelectedGameObject(target);
+        if (events != null && events.currentSelectedGameObject != target) events.SetSelectedGameObject(target);
     }
     private static void RestoreMinimizedControls()
     {
@@ -122,7 +122,7 @@ public sealed class Plugin : BaseUnityPlugin
             LocalizedString? label = Visitors.Actor((Actors)guestName)?.stringTitle;
             // The original runs when the actor has a non-empty localized title; otherwise
             // Visitors.Title supplies the result.
-            if (label != null && !label!.IsEmpty) return true;
+            if (label != null && !label.IsEmpty) return true;
             __result = Visitors.Title((Actors)guestName);
             return false;
         }
@@ -146,10 +146,10 @@ public sealed class Plugin : BaseUnityPlugin
             {
                 minimizedOwner = __instance;
                 hiddenMinimizedControls = ___openMinimizedButton;
-                hiddenMinimizedControls!.SetActive(false);
+                hiddenMinimizedControls.SetActive(false);
             }
             // Today is selected only when the bound view is the transform the original returned.
-            if (View != null && View!.transform == __result) View!.SelectToday();
+            if (View != null && View.transform == __result) View.SelectToday();
         }
     }
 
@@ -172,7 +172,7 @@ public sealed class Plugin : BaseUnityPlugin
         {
             CalendarView? view = __instance.GetComponent<CalendarView>();
             // When the view handles the hover, the original tooltip is skipped.
-            return view == null || !view!.Hover(day);
+            return view == null || !view.Hover(day);
         }
     }
 
@@ -182,8 +182,8 @@ public sealed class Plugin : BaseUnityPlugin
         private static bool Prefix(UICalendar __instance)
         {
             // The original Update runs only when no view is bound to this calendar object.
-            if (View == null || View!.gameObject != __instance.gameObject) return true;
-            View!.KeyboardToggle();
+            if (View == null || View.gameObject != __instance.gameObject) return true;
+            View.KeyboardToggle();
             return false;
         }
     }
@@ -194,7 +194,7 @@ public sealed class Plugin : BaseUnityPlugin
         /// <summary>
         /// Cancel runs normally unless the calendar is open and View.Back consumes it.
         /// </summary>
-        private static bool Prefix(OverlayManager __instance) => !__instance.IsCalendarOpen() || View == null || !View!.Back();
+        private static bool Prefix(OverlayManager __instance) => !__instance.IsCalendarOpen() || View == null || !View.Back();
     }
 
     [HarmonyPatch(typeof(OverlayManager), nameof(OverlayManager.CloseOverlay))]
@@ -216,7 +216,7 @@ public sealed class Plugin : BaseUnityPlugin
             Selectable? target = returnTo ? returnTo!.GetComponent<Selectable>() : null;
             // The remembered object wins if it is active and either interactable or not a
             // Selectable; the minimized button is used only with a gamepad.
-            if (returnTo && returnTo!.activeInHierarchy && (target == null || target!.IsInteractable()))
+            if (returnTo && returnTo!.activeInHierarchy && (target == null || target.IsInteractable()))
                 Focus(returnTo);
             else if (minimized && minimized!.isActiveAndEnabled && minimized.IsInteractable()
                 && GamepadManager.Instance.IsGamepadInUse())

@@ -39,7 +39,7 @@ internal sealed class Schedule
         if (day < 1 || day > LastDay) return result;
 
         if (History.Days.TryGetValue(day, out Dictionary<Actors, bool>? recorded))
-            foreach (Actors actor in recorded!.Keys) Add(actor, true);
+            foreach (Actors actor in recorded.Keys) Add(actor, true);
         if (day < Today) return result;
 
         foreach (KeyValuePair<Actors, int> fixedDay in FixedDays)
@@ -89,7 +89,7 @@ internal sealed class Schedule
     {
         claimed = false;
         // Today's arrivals count as visits even with no history entry, and claimed is then false.
-        return History.Days.TryGetValue(day, out Dictionary<Actors, bool>? recorded) && recorded!.TryGetValue(actor, out claimed) || day == Today && Arrived.Contains(actor);
+        return History.Days.TryGetValue(day, out Dictionary<Actors, bool>? recorded) && recorded.TryGetValue(actor, out claimed) || day == Today && Arrived.Contains(actor);
     }
 
     internal string Status(int day, Actors actor, bool claimedToday)
@@ -108,7 +108,7 @@ internal sealed class Schedule
         void Consider(int day)
         {
             // Only days after Today and up to LastDay count, and the earliest one is kept.
-            if (day <= Today || day > LastDay || next != null && day >= next!.Value) return;
+            if (day <= Today || day > LastDay || next != null && day >= next.Value) return;
             if (ForDay(day).Contains(Actors.ActorCaravan)) next = day;
         }
         if (FixedDays.TryGetValue(Actors.ActorCaravan, out int fixedDay)) Consider(fixedDay);
