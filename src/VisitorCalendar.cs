@@ -77,7 +77,7 @@ namespace VisitorCalendar
             Map(SuperFantasyKingdom.Actors.ActorResearcher, loaded != null ? loaded.guestResearcher : 26, SuperFantasyKingdom.RaceEvent.RaceEventResearcherDiscovery, s);
             if (race.HasRaceEventFlag(SuperFantasyKingdom.RaceEvent.RaceEventBlacksmithDiscovery)) s.Known.Add(SuperFantasyKingdom.Actors.ActorBlacksmith);
             // Slots 0 to 3 hold the guests for weeks 1 to 4, stored as ints and cast back in the
-            // Exact loop.
+            // KnownByDialogue loop.
             s.Invitations[0] = race.GetGuestWeek1(); s.Invitations[1] = race.GetGuestWeek2();
             s.Invitations[2] = race.GetGuestWeek3(); s.Invitations[3] = race.GetGuestWeek4();
             s.SharedArrivalOverride = NativeBookings.SharedArrivalOverride;
@@ -100,11 +100,11 @@ namespace VisitorCalendar
             s.Arrived.UnionWith(VisitState.Arrived); s.Arrived.UnionWith(VisitState.Claimed);
             // Visitors seen in history or today go through Fallback, which marks fixed-day
             // visitors and the blacksmith as known outright. Invited visitors need dialogue
-            // evidence through Exact.
+            // evidence through KnownByDialogue.
             foreach (var visits in s.History.Days.Values)
                 foreach (var actor in visits.Keys) Fallback(actor, s);
             foreach (var actor in s.Arrived) Fallback(actor, s);
-            foreach (int actor in s.Invitations) Exact((SuperFantasyKingdom.Actors)actor, s);
+            foreach (int actor in s.Invitations) KnownByDialogue((SuperFantasyKingdom.Actors)actor, s);
             s.HermitOfferPossible = s.Arrived.Contains(SuperFantasyKingdom.Actors.ActorHermit);
             return s;
         }
@@ -112,15 +112,15 @@ namespace VisitorCalendar
         {
             if (!BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue(Daily, out var plugin)) return CaravanDecision.Unavailable;
             if (plugin.Instance == null) return CaravanDecision.Unavailable;
-            var unity = plugin.Instance;
-            var type = unity.GetType();
-            var scene = HarmonyLib.AccessTools.Field(type, "scene")?.GetValue(unity);
-            var current = HarmonyLib.AccessTools.Field(type, "day")?.GetValue(unity);
+            var instance = plugin.Instance;
+            var type = instance.GetType();
+            var scene = HarmonyLib.AccessTools.Field(type, "scene")?.GetValue(instance);
+            var current = HarmonyLib.AccessTools.Field(type, "day")?.GetValue(instance);
             // The plugin's fields are only read when they refer to the current manager and the
             // requested day; otherwise the result is Unavailable. A missing day field compares
             // unequal, so it also gives Unavailable.
             if (!ReferenceEquals(scene, SuperFantasyKingdom.GameDataManager.Instance) || !Equals(current, day)) return CaravanDecision.Unavailable;
-            return CaravanReplay.Read(HarmonyLib.AccessTools.Field(type, "Visit")?.GetValue(unity));
+            return CaravanReplay.Read(HarmonyLib.AccessTools.Field(type, "Visit")?.GetValue(instance));
         }
         internal static SuperFantasyKingdom.Actor Actor(SuperFantasyKingdom.Actors id)
         {
@@ -169,9 +169,9 @@ namespace VisitorCalendar
         static void Fallback(SuperFantasyKingdom.Actors actor, Schedule s)
         {
             if (s.FixedDays.ContainsKey(actor) || actor == SuperFantasyKingdom.Actors.ActorBlacksmith) { s.Known.Add(actor); return; }
-            Exact(actor, s);
+            KnownByDialogue(actor, s);
         }
-        static void Exact(SuperFantasyKingdom.Actors actor, Schedule s)
+        static void KnownByDialogue(SuperFantasyKingdom.Actors actor, Schedule s)
         {
             // Fixed-day actors are skipped because Map has already decided whether they are known.
             if (actor == 0 || s.Known.Contains(actor) || s.FixedDays.ContainsKey(actor) || actor == SuperFantasyKingdom.Actors.ActorConsortCrumpet) return;
